@@ -568,7 +568,7 @@ namespace TouchKeyData
                         }
                     
                         // ptr to new Offset
-                        IntPtr pTV = new IntPtr((int)pTouchValue + (int)number_of_keys * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BUTTON_KEY)));
+                        IntPtr pTV = new IntPtr((long)pTouchValue + (int)number_of_keys * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BUTTON_KEY)));
                     
                         System.Runtime.InteropServices.Marshal.StructureToPtr((BUTTON_KEY)layerData[DeviceIndex][LayoutIndex].buttonData[number_of_buttons].TouchValue[number_of_keys], pTV, false);
                     }
@@ -576,7 +576,7 @@ namespace TouchKeyData
                     trButton[number_of_buttons].TouchValue = pTouchValue;
                     
                     // ptr to new Offset
-                    IntPtr pB = new IntPtr((int)pButton + number_of_buttons * trButtonSize);
+                    IntPtr pB = new IntPtr((long)pButton + number_of_buttons * trButtonSize);
                     
                     System.Runtime.InteropServices.Marshal.StructureToPtr(trButton[number_of_buttons], pB, false);
                     
@@ -685,7 +685,7 @@ namespace TouchKeyData
                     }
 
                     // ptr to new Offset
-                    IntPtr pTV = new IntPtr((int)pTouchValue + (int)number_of_graphic_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)));
+                    IntPtr pTV = new IntPtr((long)pTouchValue + (int)number_of_graphic_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)));
                 
                     System.Runtime.InteropServices.Marshal.StructureToPtr((GRAPHIC_DATA)par_graphic[DeviceIndex][GraphicIndex].graphic_data[number_of_graphic_data], pTV, false);
                 }
@@ -833,7 +833,7 @@ namespace TouchKeyData
                     par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data].textmode = txt.textfield[number_of_textfield_data].textmode;
                     
                     // ptr to new Offset
-                    IntPtr pTV = new IntPtr((int)pTouchValue + (int)number_of_textfield_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)));
+                    IntPtr pTV = new IntPtr((long)pTouchValue + (int)number_of_textfield_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)));
                     
                     System.Runtime.InteropServices.Marshal.StructureToPtr((TEXT_DATA)par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data], pTV, false);
                 }

@@ -64,7 +64,6 @@ namespace TouchKeyData
                 {
                     xtr = new XmlTextReader(url + FileName);
                     VR = new XmlValidatingReader(xtr);
-                    VR.XmlResolver = null;
 
                     // The ValidationType isn't necessary to create an XmlValidatingReader, it defaults to .Auto if you don't set it. 
                     VR.ValidationType = vt;
