@@ -60,12 +60,13 @@ namespace TouchKeyData
         {
             XmlSerializer mySerializer;
             XmlTextReader myXmlReader = null;
+            FileStream myFileStream = null;
             bool no_error = false;
             try
             {
                 // create a serializer
                 lastWriteTicks = System.IO.File.GetLastWriteTime(filename).Ticks;
-                FileStream myFileStream = new FileStream(filename, FileMode.Open);
+                myFileStream = new FileStream(filename, FileMode.Open);
                 myFileStream.Lock(0, myFileStream.Length);
                 myXmlReader = new XmlTextReader(myFileStream);
                 mySerializer = new XmlSerializer(typeof(TouchKey));
@@ -98,6 +99,10 @@ namespace TouchKeyData
                 {
                     myXmlReader.Close();
                 }
+                if (myFileStream != null)
+                {
+                    myFileStream.Close();
+                }
             }
             return no_error;
         }
@@ -112,11 +117,12 @@ namespace TouchKeyData
         {
             XmlSerializer mySerializer = null;
             XmlTextReader myXmlReader = null;
+            FileStream myFileStream = null;
             bool no_error = false;
             try
             {
                 layerData[DeviceIndex][LayoutIndex].lastWriteTicks = System.IO.File.GetLastWriteTime(filename).Ticks;
-                FileStream myFileStream = new FileStream(filename, FileMode.Open);
+                myFileStream = new FileStream(filename, FileMode.Open);
                 myFileStream.Lock(0, myFileStream.Length);
                 myXmlReader = new XmlTextReader(myFileStream);
                 mySerializer = new XmlSerializer(typeof(Layer));
@@ -151,6 +157,10 @@ namespace TouchKeyData
                 {
                     myXmlReader.Close();
                 }
+                if (myFileStream != null)
+                {
+                    myFileStream.Close();
+                }
             }
             return no_error;
         }
@@ -168,6 +178,7 @@ namespace TouchKeyData
             try
             {
                 // create a serializer
+                par_graphic[DeviceIndex][GraphicIndex].lastWriteTicks = System.IO.File.GetLastWriteTime(filename).Ticks;
                 mySerializer = new XmlSerializer(typeof(graphic));
                 myXmlReader = new XmlTextReader(filename);
                 if (mySerializer.CanDeserialize(myXmlReader))
@@ -212,12 +223,13 @@ namespace TouchKeyData
         {
             XmlSerializer mySerializer = null;
             XmlTextReader myXmlReader = null;
+            FileStream myFileStream = null;
             bool no_error = false;
             try
             {
                 // create a serializer
                 par_text[DeviceIndex][TextIndex].lastWriteTicks = System.IO.File.GetLastWriteTime(filename).Ticks;
-                FileStream myFileStream = new FileStream(filename, FileMode.Open);
+                myFileStream = new FileStream(filename, FileMode.Open);
                 myFileStream.Lock(0, myFileStream.Length);
                 myXmlReader = new XmlTextReader(myFileStream);
                 mySerializer = new XmlSerializer(typeof(text));
@@ -252,6 +264,10 @@ namespace TouchKeyData
                 {
                     myXmlReader.Close();
                 }
+                if (myFileStream != null)
+                {
+                    myFileStream.Close();
+                }
             }
             return no_error;
         }
@@ -271,7 +287,8 @@ namespace TouchKeyData
 
                 par = new LCD_DATA[tk.Items.GetLength(0)];
 
-                // cont device in xml
+                // cont device in xml; a reload keeps the open keyboards of the devices that stay
+                KEYBOARD_DATA[] oldKbPar = kbPar;
                 kbPar = new KEYBOARD_DATA[tk.Items.GetLength(0)];
 
                 // for transfer
@@ -298,6 +315,13 @@ namespace TouchKeyData
                     if (tk.Items[device_index].Serialnumber.Length > 0)
                     {
                         par[device_index].SerialNumber = tk.Items[device_index].Serialnumber;
+                    }
+                    for (int old_index = 0; oldKbPar != null && old_index < oldKbPar.Length; old_index++)
+                    {
+                        if (oldKbPar[old_index].SerialNumber == par[device_index].SerialNumber)
+                        {
+                            kbPar[device_index] = oldKbPar[old_index];
+                        }
                     }
 
                     // number of layers
@@ -1147,10 +1171,13 @@ namespace TouchKeyData
                             }
                         }
 
-                        if (TKDll.SetLCDLayer(par[device_index].LCDHandle, tr[device_index][0], true) == false)
+                        if (tr[device_index].Length > 0)
                         {
-                            text = "Error set Layer: " + par[device_index].SerialNumber;
-                            System.Windows.Forms.MessageBox.Show(text, "TouchKey Server");
+                            if (TKDll.SetLCDLayer(par[device_index].LCDHandle, tr[device_index][0], true) == false)
+                            {
+                                text = "Error set Layer: " + par[device_index].SerialNumber;
+                                System.Windows.Forms.MessageBox.Show(text, "TouchKey Server");
+                            }
                         }
                     }
                 }

@@ -135,7 +135,7 @@ namespace TouchKeySvr
             // 
             this.AutoScale = false;
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-            this.CancelButton = this.ShutDown;
+            this.CancelButton = this.ButtonClose;
             this.ClientSize = new System.Drawing.Size(292, 383);
             this.ControlBox = false;
             this.Controls.Add(this.ShutDown);
@@ -185,6 +185,8 @@ namespace TouchKeySvr
                     else
                     {
 
+                        // the xml folder lies beside the program, whatever directory it is started in
+                        System.IO.Directory.SetCurrentDirectory(System.Windows.Forms.Application.StartupPath);
                         System.Windows.Forms.Application.Run(new TouchKeyForm());
                     }
         }
@@ -234,12 +236,14 @@ namespace TouchKeySvr
                     if (rwData.FindAllTouchkeyDevices(0x053A, 0x0B03, 0x053A, 0x0B02) == false)
                     {
                         MessageBox.Show("No Device connected", "TouchKey Server");
+                        rwData = null;
                         return;
                     }
 
                     if (rwData.LoadFromXmlGlobal(filepath + "TouchKey.xml") == false)
                     {
                         MessageBox.Show("Error in TouchKey.xml", "TouchKey Server");
+                        rwData = null;
                         return;
                     }
 
@@ -260,7 +264,7 @@ namespace TouchKeySvr
         protected override void WndProc(ref Message m)
         {
             //Is this a windows event message signaling device path notification ?
-            if (m.Msg == (int)Win32.WM_DEVICECHANGE)
+            if (m.Msg == (int)Win32.WM_DEVICECHANGE && rwData != null)
             {
                 //Is this that an device is added ?
                 if (m.WParam.ToInt32() == Win32.DBT_DEVICEARRIVAL)
@@ -299,6 +303,7 @@ namespace TouchKeySvr
             Marshal.StructureToPtr(devBroadcastDeviceInterface, devBroadcastDeviceInterfaceBuffer, true);
 
             IntPtr notificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, Win32.DEVICE_NOTIFY_WINDOW_HANDLE);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
 
             if (notificationHandle == IntPtr.Zero)
             {

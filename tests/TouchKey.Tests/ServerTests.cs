@@ -30,6 +30,7 @@ public class ServerTests
             Rig.WaitFor("OpenKeyboardBySerialnumber serial=\"TK1\""),
         };
         Assert.DoesNotContain("-> -1", lines.Last());
+        Assert.DoesNotContain("SetGraphic ", Rig.Output());
         var at = lines.Select(l => Rig.Output().IndexOf(l)).ToArray();
         Assert.Equal(at.OrderBy(i => i), at);
     }
@@ -59,9 +60,8 @@ public class ServerTests
     [Fact]
     public void SecondStartSaysAlreadyRunningAndExits()
     {
-        Rig.Setup("TK1");
-        Rig.Config("TK1");
-        Rig.Files("TK1");
+        // started in Rig.Dir, which holds no TouchKey.xml: the server reads the example beside it
+        Rig.Setup("TK000001");
         var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
         var display = ":" + xvfb.StandardOutput.ReadLine();
         var first = Start(Environment.GetEnvironmentVariable("DISPLAY"), null, out var firstOutput);
@@ -152,17 +152,21 @@ public class ServerTests
     public void PluggedDeviceIsOpenedAndSentItsFilesAndARemovedOneDropsToZero()
     {
         Rig.Setup("TK1");
-        Rig.Config("TK1", "TK2");
+        // TK3 names a layer file but no NumberOfLayers: it has no layers
+        Rig.Write("TouchKey", "TouchKey", "TouchKey.xsd", "<Device>{0}</Device><Device>{1}</Device><Device>{2}</Device>", string.Format(Rig.Device, "TK1"),
+            string.Format(Rig.Device, "TK2"), string.Format(Rig.Device, "TK3").Replace("<NumberOfLayers>1</NumberOfLayers>", ""));
         Rig.Files("TK1");
         Rig.Files("TK2", "Two");
+        Rig.Files("TK3", text: "Three");
         Assert.True(Rig.Run(form =>
         {
-            Assert.Equal(new[] { "No valid serialnumber TK2" }, Rig.Messages);
+            Assert.Equal(new[] { "No valid serialnumber TK2", "No valid serialnumber TK3" }, Rig.Messages);
             var rw = Rig.Field<ReadWriteTK>(form, "rwData");
-            Rig.Attach("TK1", "TK2");
+            Rig.Attach("TK1", "TK2", "TK3");
             Send(form, Win32.DBT_DEVICEARRIVAL);
             Rig.WaitFor("SetAllTextFields", "{name=\"Status\"");
             Rig.WaitFor("SetLCDLayer", "show=1", "text=\"Two\"");
+            Rig.WaitFor("SetAllTextFields handle=3", "text=\"Three\"");
             Assert.NotEqual(IntPtr.Zero, rw.kbPar[1].KeyboardHandle);
             Assert.Single(Rig.Output().Split('\n'), l => l.StartsWith("OpenLCD serial=\"TK1\""));
 
@@ -173,6 +177,18 @@ public class ServerTests
             Assert.Equal(IntPtr.Zero, Rig.Field<LCD_DATA[]>(rw, "par")[1].LCDHandle);
             Assert.NotEqual(IntPtr.Zero, rw.kbPar[0].KeyboardHandle);
         }));
+
+        // started with no device attached: a plugged or removed device changes nothing
+        Rig.Setup();
+        Rig.Config("TK1");
+        Rig.Files("TK1");
+        Assert.True(Rig.Run(form =>
+        {
+            Rig.Attach("TK1");
+            Send(form, Win32.DBT_DEVICEARRIVAL);
+            Send(form, Win32.DBT_DEVICEREMOVECOMPLETE);
+        }));
+        Assert.Equal(new[] { "No Device connected" }, Rig.Messages);
     }
 
     static void Send(Form form, int wParam) =>
@@ -196,6 +212,7 @@ public class ServerTests
             Rig.WaitFor("OpenLCD serial=\"TK1\" contrast=30");
             Rig.WaitFor("SetAllTextFields", "text=\"Busy\"");
             Rig.WaitFor("SetLCDLayer", "show=1", "text=\"Esc\"");
+            Assert.NotEqual(IntPtr.Zero, Rig.Field<ReadWriteTK>(form, "rwData").kbPar[0].KeyboardHandle);
         }));
         Assert.Empty(Rig.Messages);
     }
