@@ -667,7 +667,7 @@ namespace TouchKeyData
                 par_graphic[DeviceIndex][GraphicIndex].graphic_data = new GRAPHIC_DATA[graph.graphicfield.Length];
                 
                 // allocate structure for GRAPHIC_DATA
-                IntPtr pTouchValue = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)) * graph.graphicfield.Length);
+                IntPtr pGraphicData = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)) * graph.graphicfield.Length);
                 
                 for (int number_of_graphic_data = 0; number_of_graphic_data < graph.graphicfield.Length; number_of_graphic_data++)
                 {
@@ -709,12 +709,12 @@ namespace TouchKeyData
                     }
 
                     // ptr to new Offset
-                    IntPtr pTV = new IntPtr((long)pTouchValue + (int)number_of_graphic_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)));
+                    IntPtr pGD = new IntPtr((long)pGraphicData + (int)number_of_graphic_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)));
                 
-                    System.Runtime.InteropServices.Marshal.StructureToPtr((GRAPHIC_DATA)par_graphic[DeviceIndex][GraphicIndex].graphic_data[number_of_graphic_data], pTV, false);
+                    System.Runtime.InteropServices.Marshal.StructureToPtr((GRAPHIC_DATA)par_graphic[DeviceIndex][GraphicIndex].graphic_data[number_of_graphic_data], pGD, false);
                 }
 
-                trGraphic[DeviceIndex][GraphicIndex].graphic_data = pTouchValue;
+                trGraphic[DeviceIndex][GraphicIndex].graphic_data = pGraphicData;
             }
             catch (Exception)
             {
@@ -775,7 +775,7 @@ namespace TouchKeyData
                 par_text[DeviceIndex][TextIndex].text_data = new TEXT_DATA[txt.textfield.Length];
                 
                 // allocate structure for TEXT_DATA
-                IntPtr pTouchValue = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)) * txt.textfield.Length);
+                IntPtr pTextData = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)) * txt.textfield.Length);
                 
                 for (int number_of_textfield_data = 0; number_of_textfield_data < txt.textfield.Length; number_of_textfield_data++)
                 {
@@ -857,12 +857,12 @@ namespace TouchKeyData
                     par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data].textmode = txt.textfield[number_of_textfield_data].textmode;
                     
                     // ptr to new Offset
-                    IntPtr pTV = new IntPtr((long)pTouchValue + (int)number_of_textfield_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)));
+                    IntPtr pTD = new IntPtr((long)pTextData + (int)number_of_textfield_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)));
                     
-                    System.Runtime.InteropServices.Marshal.StructureToPtr((TEXT_DATA)par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data], pTV, false);
+                    System.Runtime.InteropServices.Marshal.StructureToPtr((TEXT_DATA)par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data], pTD, false);
                 }
 
-                trtext[DeviceIndex][TextIndex].text_data = pTouchValue;
+                trtext[DeviceIndex][TextIndex].text_data = pTextData;
             }
             catch (Exception)
             {
