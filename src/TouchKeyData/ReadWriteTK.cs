@@ -584,7 +584,7 @@ namespace TouchKeyData
                         }
 
                         // keymake
-                        layerData[DeviceIndex][LayoutIndex].buttonData[number_of_buttons].TouchValue[number_of_keys].Scan_Code = new byte[(int)8];
+                        layerData[DeviceIndex][LayoutIndex].buttonData[number_of_buttons].TouchValue[number_of_keys].Scan_Code = new byte[8];
                     
                         for(int make_code=0; make_code < layer.buttons[number_of_buttons].buttonvalue[number_of_keys].scan_code.Length; make_code++)
                         {
@@ -592,9 +592,9 @@ namespace TouchKeyData
                         }
                     
                         // ptr to new Offset
-                        IntPtr pTV = new IntPtr((long)pTouchValue + (int)number_of_keys * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BUTTON_KEY)));
+                        IntPtr pTV = new IntPtr((long)pTouchValue + number_of_keys * System.Runtime.InteropServices.Marshal.SizeOf(typeof(BUTTON_KEY)));
                     
-                        System.Runtime.InteropServices.Marshal.StructureToPtr((BUTTON_KEY)layerData[DeviceIndex][LayoutIndex].buttonData[number_of_buttons].TouchValue[number_of_keys], pTV, false);
+                        System.Runtime.InteropServices.Marshal.StructureToPtr(layerData[DeviceIndex][LayoutIndex].buttonData[number_of_buttons].TouchValue[number_of_keys], pTV, false);
                     }
 
                     trButton[number_of_buttons].TouchValue = pTouchValue;
@@ -709,9 +709,9 @@ namespace TouchKeyData
                     }
 
                     // ptr to new Offset
-                    IntPtr pGD = new IntPtr((long)pGraphicData + (int)number_of_graphic_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)));
+                    IntPtr pGD = new IntPtr((long)pGraphicData + number_of_graphic_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(GRAPHIC_DATA)));
                 
-                    System.Runtime.InteropServices.Marshal.StructureToPtr((GRAPHIC_DATA)par_graphic[DeviceIndex][GraphicIndex].graphic_data[number_of_graphic_data], pGD, false);
+                    System.Runtime.InteropServices.Marshal.StructureToPtr(par_graphic[DeviceIndex][GraphicIndex].graphic_data[number_of_graphic_data], pGD, false);
                 }
 
                 trGraphic[DeviceIndex][GraphicIndex].graphic_data = pGraphicData;
@@ -857,9 +857,9 @@ namespace TouchKeyData
                     par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data].textmode = txt.textfield[number_of_textfield_data].textmode;
                     
                     // ptr to new Offset
-                    IntPtr pTD = new IntPtr((long)pTextData + (int)number_of_textfield_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)));
+                    IntPtr pTD = new IntPtr((long)pTextData + number_of_textfield_data * System.Runtime.InteropServices.Marshal.SizeOf(typeof(TEXT_DATA)));
                     
-                    System.Runtime.InteropServices.Marshal.StructureToPtr((TEXT_DATA)par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data], pTD, false);
+                    System.Runtime.InteropServices.Marshal.StructureToPtr(par_text[DeviceIndex][TextIndex].text_data[number_of_textfield_data], pTD, false);
                 }
 
                 trtext[DeviceIndex][TextIndex].text_data = pTextData;
@@ -919,8 +919,8 @@ namespace TouchKeyData
 
                         ValidateTK validateFile = new ValidateTK();
 
-                        layerData[device_index] = new LAYER_DATA[(int)par[device_index].NumberOfLayers];
-                        tr[device_index] = new LAYER_DATA_TRANS[(int)par[device_index].NumberOfLayers];
+                        layerData[device_index] = new LAYER_DATA[par[device_index].NumberOfLayers];
+                        tr[device_index] = new LAYER_DATA_TRANS[par[device_index].NumberOfLayers];
 
                         // layer
                         for (int number_of_layers = 0; number_of_layers < par[device_index].NumberOfLayers; number_of_layers++)
@@ -948,8 +948,8 @@ namespace TouchKeyData
                             System.Windows.Forms.MessageBox.Show(text, "TouchKey Server");
                         }
 
-                        par_graphic[device_index] = new GRAPHIC[(int)par[device_index].NumberOfGraphics];
-                        trGraphic[device_index] = new GRAPHIC_TRANS[(int)par[device_index].NumberOfGraphics];
+                        par_graphic[device_index] = new GRAPHIC[par[device_index].NumberOfGraphics];
+                        trGraphic[device_index] = new GRAPHIC_TRANS[par[device_index].NumberOfGraphics];
 
                         // graphics
                         for (int number_of_graphics = 0; number_of_graphics < par[device_index].NumberOfGraphics; number_of_graphics++)
@@ -977,8 +977,8 @@ namespace TouchKeyData
                             System.Windows.Forms.MessageBox.Show(text, "TouchKey Server");
                         }
 
-                        par_text[device_index] = new TEXT[(int)par[device_index].NumberOfTextfields];
-                        trtext[device_index] = new TEXT_TRANS[(int)par[device_index].NumberOfTextfields];
+                        par_text[device_index] = new TEXT[par[device_index].NumberOfTextfields];
+                        trtext[device_index] = new TEXT_TRANS[par[device_index].NumberOfTextfields];
 
                         // text
                         for (int number_of_textfields = 0; number_of_textfields < par[device_index].NumberOfTextfields; number_of_textfields++)
@@ -1083,8 +1083,8 @@ namespace TouchKeyData
 
                         if (tr[device_index] == null || layerData[device_index] == null)
                         {
-                            layerData[device_index] = new LAYER_DATA[(int)par[device_index].NumberOfLayers];
-                            tr[device_index] = new LAYER_DATA_TRANS[(int)par[device_index].NumberOfLayers];
+                            layerData[device_index] = new LAYER_DATA[par[device_index].NumberOfLayers];
+                            tr[device_index] = new LAYER_DATA_TRANS[par[device_index].NumberOfLayers];
 
                             // layer
                             for (int number_of_layers = 0; number_of_layers < par[device_index].NumberOfLayers; number_of_layers++)
@@ -1111,8 +1111,8 @@ namespace TouchKeyData
 
                         if (par_graphic[device_index] == null || trGraphic[device_index] == null)
                         {
-                            par_graphic[device_index] = new GRAPHIC[(int)par[device_index].NumberOfGraphics];
-                            trGraphic[device_index] = new GRAPHIC_TRANS[(int)par[device_index].NumberOfGraphics];
+                            par_graphic[device_index] = new GRAPHIC[par[device_index].NumberOfGraphics];
+                            trGraphic[device_index] = new GRAPHIC_TRANS[par[device_index].NumberOfGraphics];
 
                             // graphics
                             for (int number_of_graphics = 0; number_of_graphics < par[device_index].NumberOfGraphics; number_of_graphics++)
@@ -1142,8 +1142,8 @@ namespace TouchKeyData
                         {
                             if (par[device_index].NumberOfTextfields > 0)
                             {
-                                par_text[device_index] = new TEXT[(int)par[device_index].NumberOfTextfields];
-                                trtext[device_index] = new TEXT_TRANS[(int)par[device_index].NumberOfTextfields];
+                                par_text[device_index] = new TEXT[par[device_index].NumberOfTextfields];
+                                trtext[device_index] = new TEXT_TRANS[par[device_index].NumberOfTextfields];
                             }
 
                             // text

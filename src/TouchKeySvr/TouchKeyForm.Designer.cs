@@ -264,7 +264,7 @@ namespace TouchKeySvr
         protected override void WndProc(ref Message m)
         {
             //Is this a windows event message signaling device path notification ?
-            if (m.Msg == (int)Win32.WM_DEVICECHANGE && rwData != null)
+            if (m.Msg == Win32.WM_DEVICECHANGE && rwData != null)
             {
                 //Is this that an device is added ?
                 if (m.WParam.ToInt32() == Win32.DBT_DEVICEARRIVAL)
