@@ -897,8 +897,7 @@ namespace TouchKeyData
                 {
 
                     // open Touchkey
-                    IntPtr hDevice = IntPtr.Zero;
-                    hDevice = TKDll.OpenLCD(par[device_index]);
+                    IntPtr hDevice = TKDll.OpenLCD(par[device_index]);
                     if (hDevice.ToInt32() == 0)
                     {
                         par[device_index].LCDHandle = IntPtr.Zero;
@@ -914,8 +913,7 @@ namespace TouchKeyData
                     {
                         par[device_index].LCDHandle = hDevice;
 
-                        string curr_dir = Directory.GetCurrentDirectory();
-                        string xmlPath = curr_dir + "\\xml\\";
+                        string xmlPath = Directory.GetCurrentDirectory() + "\\xml\\";
 
                         ValidateTK validateFile = new ValidateTK();
 
@@ -1078,8 +1076,7 @@ namespace TouchKeyData
                         par[device_index].LCDHandle = hDevice;
 
 
-                        string curr_dir = Directory.GetCurrentDirectory();
-                        string xmlPath = curr_dir + "\\xml\\";
+                        string xmlPath = Directory.GetCurrentDirectory() + "\\xml\\";
 
                         if (tr[device_index] == null || layerData[device_index] == null)
                         {
@@ -1277,8 +1274,7 @@ namespace TouchKeyData
 
             ReadWriteTK _tk = (ReadWriteTK)stateInfo;
 
-            string curr_dir = Directory.GetCurrentDirectory();
-            string xmlPath = curr_dir + "\\xml\\";
+            string xmlPath = Directory.GetCurrentDirectory() + "\\xml\\";
 
             ValidateTK validateFile = new ValidateTK();
 

@@ -9,10 +9,6 @@ namespace TouchKeyData
     {
         private const string DllName = "TKDll.dll";
 
-        public TKDll()
-        {
-        }
-
         [DllImport(DllName)]
         public static extern bool FindTouchkeyDevices(UInt16 TouchkeyVID, UInt16 TouchkeyPID, UInt16 ObvizaVID, UInt16 ObvizaPID);
 

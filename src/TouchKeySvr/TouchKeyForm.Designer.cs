@@ -170,9 +170,9 @@ namespace TouchKeySvr
 
             System.Diagnostics.Process[] ProzessArray = System.Diagnostics.Process.GetProcesses();
 
-            foreach (System.Diagnostics.Process ThisGuy in ProzessArray)
+            foreach (System.Diagnostics.Process process in ProzessArray)
             {
-                if (ThisGuy.ProcessName == System.Windows.Forms.Application.ProductName)
+                if (process.ProcessName == System.Windows.Forms.Application.ProductName)
                     Processcounter++;
             }
 
@@ -223,11 +223,9 @@ namespace TouchKeySvr
             ToggleVisible = false;
 
 
-                TouchKeyData.ValidateTK iLoad = new TouchKeyData.ValidateTK();
-                TouchKeyData.TKDll iDllLoad = new TouchKeyData.TKDll();
-                String filepath1 = System.IO.Directory.GetCurrentDirectory();
-                String filepath = filepath1 + "\\xml\\";
-                bool schemaValid = iLoad.Validate(filepath, "TouchKey.xml", "TouchKey.xsd", System.Xml.ValidationType.Schema);
+                TouchKeyData.ValidateTK validateFile = new TouchKeyData.ValidateTK();
+                String filepath = System.IO.Directory.GetCurrentDirectory() + "\\xml\\";
+                bool schemaValid = validateFile.Validate(filepath, "TouchKey.xml", "TouchKey.xsd", System.Xml.ValidationType.Schema);
 
                 if (schemaValid == true)
                 {
@@ -298,8 +296,7 @@ namespace TouchKeySvr
             devBroadcastDeviceInterface.dbcc_classguid = Win32.GUID_DEVINTERFACE_HID;
             devBroadcastDeviceInterface.dbcc_name = 0;
 
-            IntPtr devBroadcastDeviceInterfaceBuffer = new IntPtr();
-            devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(devBroadcastDeviceInterfaceSize);
+            IntPtr devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(devBroadcastDeviceInterfaceSize);
             Marshal.StructureToPtr(devBroadcastDeviceInterface, devBroadcastDeviceInterfaceBuffer, true);
 
             IntPtr notificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, Win32.DEVICE_NOTIFY_WINDOW_HANDLE);
